@@ -11,8 +11,6 @@ namespace cmdarg_ui
 		[STAThread]
 		static void Main()
 		{
-			Application.EnableVisualStyles();
-			Application.SetCompatibleTextRenderingDefault(false);
 			Application.Run(new FrmCmdarg_ui());
 		}
 	}
