@@ -273,7 +273,7 @@ namespace cmdarg_ui
 			string sExePath = Application.ExecutablePath;
 			string sName = Path.GetFileNameWithoutExtension(sExePath);
 			this.Text = sName;
-			int iPos = sName.LastIndexOf('_');
+			int iPos = sName.IndexOf('_');
 			if (iPos > 0) {
 				for(int i = iPos + 1; i < sName.Length; ++i) {
 					char cUp = char.ToUpper(sName[i]);
