@@ -25,7 +25,7 @@ namespace cmdarg_ui
 		private ToolStripMenuItem mnuRunNoWindow;
 		private OpenFileDialog dlgOpen;
 		private ToolStripMenuItem mnuRunAutoFile;
-		private ToolStripSeparator toolStripMenuItem1;
+		private ToolStripSeparator mnuRunSeparator;
 		private ToolStripMenuItem mnuRunName;
 
 		private string _FileExe;
@@ -66,7 +66,7 @@ namespace cmdarg_ui
 			this.txtOut = new System.Windows.Forms.TextBox();
 			this.ttpMain = new System.Windows.Forms.ToolTip(this.components);
 			this.dlgOpen = new System.Windows.Forms.OpenFileDialog();
-			this.toolStripMenuItem1 = new System.Windows.Forms.ToolStripSeparator();
+			this.mnuRunSeparator = new System.Windows.Forms.ToolStripSeparator();
 			this.mnuRunName = new System.Windows.Forms.ToolStripMenuItem();
 			this.spcMain.Panel1.SuspendLayout();
 			this.spcMain.Panel2.SuspendLayout();
@@ -179,7 +179,7 @@ namespace cmdarg_ui
             this.mnuRunRealTime,
             this.mnuRunNoWindow,
             this.mnuRunAutoFile,
-            this.toolStripMenuItem1,
+            this.mnuRunSeparator,
             this.mnuRunName});
 			this.mnuRun.Name = "mnuRun";
 			this.mnuRun.Size = new System.Drawing.Size(153, 120);
@@ -225,10 +225,10 @@ namespace cmdarg_ui
 			this.txtOut.TabIndex = 0;
 			this.txtOut.WordWrap = false;
 			// 
-			// toolStripMenuItem1
+			// mnuRunSeparator
 			// 
-			this.toolStripMenuItem1.Name = "toolStripMenuItem1";
-			this.toolStripMenuItem1.Size = new System.Drawing.Size(149, 6);
+			this.mnuRunSeparator.Name = "mnuRunSeparator";
+			this.mnuRunSeparator.Size = new System.Drawing.Size(149, 6);
 			// 
 			// mnuRunName
 			// 
